@@ -213,8 +213,7 @@ public class Player : Humanoid
     public enum RequirementMode
     {
         CanBuild,
-        IsKnown,
-        CanAlmostBuild
+        IsKnown
     }
 
     public CraftingStation GetCurrentCraftingStation() => m_currentStation;
@@ -299,7 +298,6 @@ public class Heightmap
     [System.Flags]
     public enum Biome
     {
-        None = 0,
         Meadows = 1,
         AshLands = 32
     }
@@ -384,15 +382,18 @@ public class Smelter : MonoBehaviour
         return true;
     }
 
-    public bool OnAddFuel(Humanoid user, ItemDrop.ItemData item)
+    public bool OnAddFuel(Humanoid user, ItemDrop.ItemData item) => AddFuel(user, item, m_fuelItem, ref m_fuel, m_maxFuel);
+
+    // Both kinds of station take one fuel item from the user's bag, or the given one, while it fits.
+    internal static bool AddFuel(Humanoid user, ItemDrop.ItemData item, ItemDrop fuelItem, ref float fuel, int maxFuel)
     {
-        item ??= user.GetInventory().GetItem(m_fuelItem.m_itemData.m_shared.m_name, -1, false);
-        if (item == null || GetFuel() > m_maxFuel - 1)
+        item ??= fuelItem == null ? null : user.GetInventory().GetItem(fuelItem.m_itemData.m_shared.m_name, -1, false);
+        if (item == null || fuel > maxFuel - 1)
         {
             return false;
         }
         user.GetInventory().RemoveItem(item, 1);
-        m_fuel += 1f;
+        fuel += 1f;
         return true;
     }
 
@@ -410,19 +411,5 @@ public class CookingStation : MonoBehaviour
 
     public float GetFuel() => m_fuel;
 
-    public bool OnAddFuelSwitch(Humanoid user, ItemDrop.ItemData item)
-    {
-        if (m_fuelItem == null)
-        {
-            return false;
-        }
-        item ??= user.GetInventory().GetItem(m_fuelItem.m_itemData.m_shared.m_name, -1, false);
-        if (item == null || GetFuel() > m_maxFuel - 1)
-        {
-            return false;
-        }
-        user.GetInventory().RemoveItem(item, 1);
-        m_fuel += 1f;
-        return true;
-    }
+    public bool OnAddFuelSwitch(Humanoid user, ItemDrop.ItemData item) => Smelter.AddFuel(user, item, m_fuelItem, ref m_fuel, m_maxFuel);
 }

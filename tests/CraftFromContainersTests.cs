@@ -26,9 +26,9 @@ public class CraftFromContainersTests : GameTest
     public void CraftingCountsTheChestsAndTakesFromTheBagThenTheNearestChest()
     {
         Put(_player.GetInventory(), _wood, 4);
+        Container far = Chest(20f, _wood, 5);
         Container near = Chest(10f, _wood, 7);
         ZNetView view = near.gameObject.AddComponent<ZNetView>();
-        Container far = Chest(20f, _wood, 5);
         Recipe recipe = Needs(Wood(10));
 
         Assert.True(_player.HaveRequirementItems(recipe, false, 1, 1));
