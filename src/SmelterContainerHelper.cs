@@ -12,14 +12,14 @@ namespace TelraBex
 	{
 		internal static bool IsOreQueueFull(Smelter smelter)
 		{
-			return Traverse.Create((object)smelter).Method("GetQueueSize").GetValue<int>() >= smelter.m_maxOre;
+			return Traverse.Create(smelter).Method("GetQueueSize").GetValue<int>() >= smelter.m_maxOre;
 		}
 
 		internal static bool IsFuelFull(Smelter smelter)
 		{
 			// With m_maxFuel 10, a fuel level of 9.5 counts as full, since one more unit would not
 			// fit.
-			return Traverse.Create((object)smelter).Method("GetFuel").GetValue<float>() > smelter.m_maxFuel - 1f;
+			return Traverse.Create(smelter).Method("GetFuel").GetValue<float>() > smelter.m_maxFuel - 1f;
 		}
 
 		internal static ItemDrop.ItemData FindMatchingOre(Smelter smelter, Inventory inventory)

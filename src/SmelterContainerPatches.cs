@@ -27,7 +27,7 @@ namespace TelraBex
 			{
 				return;
 			}
-			SmelterContainerHelper.TryTopUpFromNearbyContainers(user, __instance.transform.position, (Inventory inv) => SmelterContainerHelper.FindMatchingOre(__instance, inv));
+			SmelterContainerHelper.TryTopUpFromNearbyContainers(user, __instance.transform.position, inv => SmelterContainerHelper.FindMatchingOre(__instance, inv));
 		}
 	}
 
@@ -50,7 +50,7 @@ namespace TelraBex
 			{
 				return;
 			}
-			SmelterContainerHelper.TryTopUpFromNearbyContainers(user, __instance.transform.position, (Inventory inv) => inv.GetItem(fuelName, -1, false));
+			SmelterContainerHelper.TryTopUpFromNearbyContainers(user, __instance.transform.position, inv => inv.GetItem(fuelName, -1, false));
 		}
 	}
 }

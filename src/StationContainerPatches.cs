@@ -7,7 +7,7 @@ namespace TelraBex
 	{
 		internal static bool IsFuelFull(CookingStation station)
 		{
-			return Traverse.Create((object)station).Method("GetFuel").GetValue<float>() > station.m_maxFuel - 1f;
+			return Traverse.Create(station).Method("GetFuel").GetValue<float>() > station.m_maxFuel - 1f;
 		}
 	}
 
@@ -34,7 +34,7 @@ namespace TelraBex
 			{
 				return;
 			}
-			SmelterContainerHelper.TryTopUpFromNearbyContainers(user, __instance.transform.position, (Inventory inv) => inv.GetItem(fuelName, -1, false));
+			SmelterContainerHelper.TryTopUpFromNearbyContainers(user, __instance.transform.position, inv => inv.GetItem(fuelName, -1, false));
 		}
 	}
 }

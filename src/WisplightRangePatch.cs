@@ -12,7 +12,7 @@ namespace TelraBex
 		/// </summary>
 		private static void Prefix(GameObject ___m_ballInstance, out bool __state)
 		{
-			__state = (___m_ballInstance == null);
+			__state = ___m_ballInstance == null;
 		}
 
 		private static void Postfix(bool __state, GameObject ___m_ballInstance)
@@ -26,7 +26,7 @@ namespace TelraBex
 			ParticleSystemForceField forceField = ___m_ballInstance.GetComponentInChildren<ParticleSystemForceField>();
 			if (demister == null || forceField == null)
 			{
-				Plugin.Log.LogWarning("[Wisplight] demister ball spawned without a Demister/ForceField anywhere in its hierarchy - prefab may have changed, skipping range scale. Hierarchy dump: " + DescribeHierarchy(___m_ballInstance.transform, 0));
+				Plugin.Log.LogWarning("[Wisplight] demister ball spawned without a Demister/ForceField anywhere in its hierarchy - prefab may have changed, skipping range scale. Hierarchy dump: " + DescribeHierarchy(___m_ballInstance.transform));
 				return;
 			}
 			float multiplier = Plugin.WisplightRangeMultiplier.Value;
@@ -44,7 +44,7 @@ namespace TelraBex
 			string[] componentNames = new string[components.Length];
 			for (int i = 0; i < components.Length; i++)
 			{
-				componentNames[i] = ((components[i] == null) ? "null" : components[i].GetType().Name);
+				componentNames[i] = components[i] == null ? "null" : components[i].GetType().Name;
 			}
 			string description = "\n" + new string(' ', depth * 2) + "- " + root.name + " [" + string.Join(", ", componentNames) + "]";
 			for (int j = 0; j < root.childCount; j++)
