@@ -395,8 +395,8 @@ internal static class SetupRequirementUIPatch
 
         // True when a cost applies, meaning the NoCraftCost or NoBuildCost key for this mode is
         // not set. Red is shown only when a cost applies and the combined total is short.
-        bool insufficient = craft ? !ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost) : !ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoBuildCost);
-        string requirementColor = (owned + fromContainers < required && insufficient) ? "#FF0000" : "#FFFFFF";
+        bool costApplies = craft ? !ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoCraftCost) : !ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoBuildCost);
+        string requirementColor = (owned + fromContainers < required && costApplies) ? "#FF0000" : "#FFFFFF";
 
         string text = $"<color={requirementColor}>{required}</color>";
         // Needing 10 with 4 owned and 7 in containers shows a white "10" followed by a green
