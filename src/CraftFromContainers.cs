@@ -7,7 +7,7 @@ using UnityEngine.UI;
 
 namespace TelraBex;
 
-// Feature code: recipe resources can be paid out of nearby containers, on top of the
+// Recipe resources can be paid out of nearby containers, on top of the
 // player's own inventory.
 
 internal static class ContainerRegistry
