@@ -59,7 +59,7 @@ namespace TelraBex
                 "(Hand-carried torches already never had fuel in vanilla.)");
             ConfigSync.AddConfigEntry(InfiniteFuelEnabled);
 
-            // --- AshlandsSpawnMultipliers ---
+            // --- AshlandsSpawns ---
             AshlandsSpawnReductionEnabled = Config.Bind<bool>(
                 "AshlandsSpawns", "Enabled", true,
                 "Master switch for Ashlands spawn-rate reduction.");
